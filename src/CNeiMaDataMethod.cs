@@ -13,6 +13,13 @@ namespace Led_NeiMa_Program
         private static byte[]   _FontSize = new byte[] { 16,24,32,48,64 };
         private static char[]   _RefreshStyle = new char[] { '0', '3', ':', '8', '5', '7', '4', '2', ';','6' };
         private static char[]   _RefreshColor = new char[] { ':', ';', '>', '<', '?', '=', '@' };
+        /// <summary>
+        /// 注册代码页编码 gb2312 需要
+        /// </summary>
+        static CNeiMaDataMethod()
+        {
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+        }
         #region 生成内码节目
         /// <summary>
         /// 生成内码发送包 由于每块lED支持的最大包为512 ，因此当需要发送的内码数据长度大于512字节时，

@@ -92,6 +92,7 @@ namespace Led_NeiMa_Program.SerialPort
             {
                 if (m_spSetting.Equals(SpSetting.Empty))
                 {
+                    m_spSetting = SpSetting.Default;
                     SetProperty(m_spSetting.PortName, 
                         m_spSetting.BaudRate, 
                         m_spSetting.Parity,
@@ -137,6 +138,7 @@ namespace Led_NeiMa_Program.SerialPort
             m_SP.WriteTimeout = 5000;
             if (m_spSetting.Equals(SpSetting.Empty))
             {
+                m_spSetting = SpSetting.Default;
                 SetProperty(m_spSetting.PortName, 
                     m_spSetting.BaudRate, 
                     m_spSetting.Parity, 

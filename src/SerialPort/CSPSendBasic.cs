@@ -95,6 +95,7 @@ namespace Led_NeiMa_Program.SerialPort
                     return CFunctionInterface.ERR_COMMSENDDATAFAILED;
                 }
             }
+            if (ret == CFunctionInterface._OK) Thread.Sleep(m_SleepTime);
             //  赋空               
             Clear();
             return ret;
