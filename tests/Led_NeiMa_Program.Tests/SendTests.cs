@@ -98,6 +98,16 @@ namespace Led_NeiMa_Program.Tests
             return soft;
         }
 
+        /// <summary>
+        /// 一个区域 nLength 个字符的节目包
+        /// </summary>
+        private static List<byte[]> LongProgram(int nLength)
+        {
+            CSoftParameter soft = new CSoftParameter();
+            soft.listNeiMaArea[0].strText = new string('A', nLength);
+            return new CNeiMaDataMethod().GetNeiMaProgramPacket(soft);
+        }
+
         private static CSPSendProtocol NetTo(string strWhere)
         {
             string[] parts = strWhere.Split(':');
@@ -129,9 +139,7 @@ namespace Led_NeiMa_Program.Tests
         {
             using (LedControllerStub board = new LedControllerStub("tcp 0"))
             {
-                CSoftParameter soft = new CSoftParameter();
-                soft.listNeiMaArea[0].strText = new string('A', 500);
-                List<byte[]> frames = new CNeiMaDataMethod().GetNeiMaProgramPacket(soft);
+                List<byte[]> frames = LongProgram(500);
                 CSPSendProtocol protocol = NetTo(board.Where);
 
                 Assert.Equal(2, frames.Count);
@@ -197,9 +205,7 @@ namespace Led_NeiMa_Program.Tests
         {
             using (LedControllerStub board = new LedControllerStub("serial"))
             {
-                CSoftParameter soft = new CSoftParameter();
-                soft.listNeiMaArea[0].strText = new string('A', 5000);
-                List<byte[]> frames = new CNeiMaDataMethod().GetNeiMaProgramPacket(soft);
+                List<byte[]> frames = LongProgram(5000);
                 CSPSendBasic sp = new CSPSendBasic();
                 sp.SetSleepTime = 0;
                 Assert.True(CSPAbstract.SetProperty(board.Where));
