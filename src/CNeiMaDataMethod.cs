@@ -528,7 +528,7 @@ namespace Led_NeiMa_Program
                                 for (int tmp = a; tmp < TxtSize; tmp++)
                                 {
                                     if (byContent[tmp] < 33 || byContent[tmp] == 41 || byContent[tmp] == 63
-                                        || byContent[tmp] == 91 || byContent[tmp] == 91 || byContent[tmp] == 123
+                                        || byContent[tmp] == 91 || byContent[tmp] == 93 || byContent[tmp] == 123
                                         || byContent[tmp] == 124 || byContent[tmp] == 125 || byContent[tmp] >= 128)
                                     {                                           // 遇到空格{ 49(|) 124 125(}) 中文可以认为是一个结束
                                         break;
@@ -581,7 +581,7 @@ namespace Led_NeiMa_Program
                 }
                 else if (byContent[a] >= 128)   // 中文
                 {
-                    if (nCurrentLineLen == WordLinePerLine || nCurrentLineLen == WordLinePerLine - 1)
+                    if (nCurrentLineLen > 0 && nCurrentLineLen >= WordLinePerLine - 1)
                     {
                         chinese_flag = 0;
                         nCurrentLineLen = 0;

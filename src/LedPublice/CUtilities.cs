@@ -180,7 +180,9 @@ namespace LedPublice
         public static IntPtr SendMessageEx(IntPtr hWnd, int msg, int wParam, string lParam)
         {
             IntPtr gch = Marshal.StringToHGlobalAnsi(lParam);
-            return SendMessage(hWnd, msg, (IntPtr)wParam, gch);
+            IntPtr ret = SendMessage(hWnd, msg, (IntPtr)wParam, gch);
+            Marshal.FreeHGlobal(gch);
+            return ret;
 
         }
         #endregion

@@ -357,7 +357,6 @@ namespace Led_NeiMa_Program.SerialPort
             {
                 m_SP.Close();
                 m_SP.Dispose();
-                m_SP = null;
             }
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using Led_NeiMa_Program;
 using Xunit;
 
@@ -79,6 +80,16 @@ namespace Led_NeiMa_Program.Tests
             int[] pos = Enumerable.Range(0, 3).Select(j => (int)BitConverter.ToUInt16(data, nArea + 56 + 20 * j + 16)).ToArray();
             Assert.Equal(new[] { 4, 4, 2 }, pos);
             Assert.Equal("ABCDEFGHIJ", System.Text.Encoding.ASCII.GetString(data, 186, 10));
+
+            // 区域比一个汉字还窄: 一行放一个汉字 => 2页 2,2
+            soft.listNeiMaArea[0].nWidth = 4;
+            soft.listNeiMaArea[0].strText = "你好";
+            Task<List<byte[]>> task = Task.Run(() => new CNeiMaDataMethod().GetNeiMaProgramPacket(soft));
+            Assert.True(task.Wait(5000));
+            data = Data(task.Result);
+            Assert.Equal(2, BitConverter.ToUInt16(data, nArea + 38));
+            pos = Enumerable.Range(0, 2).Select(j => (int)BitConverter.ToUInt16(data, nArea + 56 + 20 * j + 16)).ToArray();
+            Assert.Equal(new[] { 2, 2 }, pos);
         }
         #endregion
 

@@ -176,6 +176,8 @@ namespace Led_NeiMa_Program.Tests
         {
             using (LedControllerStub board = new LedControllerStub("serial"))
             {
+                // 别的实例释放后 共用的串口仍可使用
+                new CSPSendBasic().Dispose();
                 CSPSendProtocol.SPorNet = 0;
                 CSPSendProtocol protocol = new CSPSendProtocol();
                 protocol.SetSleepTime(500);
