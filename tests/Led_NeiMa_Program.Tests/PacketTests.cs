@@ -77,8 +77,10 @@ namespace Led_NeiMa_Program.Tests
             Assert.Equal(126, BitConverter.ToInt32(data, nArea + 1));
             Assert.Equal(24 + 3 * 20 + 10, BitConverter.ToInt32(data, nArea + 33));
             Assert.Equal(3, BitConverter.ToUInt16(data, nArea + 38));
-            int[] pos = Enumerable.Range(0, 3).Select(j => (int)BitConverter.ToUInt16(data, nArea + 56 + 20 * j + 16)).ToArray();
-            Assert.Equal(new[] { 4, 4, 2 }, pos);
+            // 各页的内码长度 页数在区域的第38字节
+            int[] Pages(byte[] byData) => Enumerable.Range(0, BitConverter.ToUInt16(byData, nArea + 38))
+                .Select(j => (int)BitConverter.ToUInt16(byData, nArea + 56 + 20 * j + 16)).ToArray();
+            Assert.Equal(new[] { 4, 4, 2 }, Pages(data));
             Assert.Equal("ABCDEFGHIJ", System.Text.Encoding.ASCII.GetString(data, 186, 10));
 
             // 区域比一个汉字还窄: 一行放一个汉字 => 2页 2,2
@@ -88,8 +90,7 @@ namespace Led_NeiMa_Program.Tests
             Assert.True(task.Wait(5000));
             data = Data(task.Result);
             Assert.Equal(2, BitConverter.ToUInt16(data, nArea + 38));
-            pos = Enumerable.Range(0, 2).Select(j => (int)BitConverter.ToUInt16(data, nArea + 56 + 20 * j + 16)).ToArray();
-            Assert.Equal(new[] { 2, 2 }, pos);
+            Assert.Equal(new[] { 2, 2 }, Pages(data));
         }
         #endregion
 
