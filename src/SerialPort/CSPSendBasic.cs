@@ -88,7 +88,7 @@ namespace Led_NeiMa_Program.SerialPort
                             return flag;
                         }                       
                     }
-                    ret = 0;
+                    ret = CFunctionInterface._OK;
                 }
                 else
                 {
