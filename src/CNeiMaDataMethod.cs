@@ -480,11 +480,11 @@ namespace Led_NeiMa_Program
         {
             int nCompointLen = 0;
             // 一行显示的字符数
-            int WordLinePerLine = nWidth / (WordSize / 2 + WordSpace);
+            int WordsPerLine = nWidth / (WordSize / 2 + WordSpace);
 
-            if( WordLinePerLine == 0 )
+            if( WordsPerLine == 0 )
             {
-                WordLinePerLine = 1;
+                WordsPerLine = 1;
             }
             int nCurrentLineLen = 0;
 
@@ -523,7 +523,7 @@ namespace Led_NeiMa_Program
                     {
                         if (chinese_flag == 1)   // 如果前面一个字符是汉字，码值小于128的，而且是字母数字符号的，那么这里就需要做断词判断
                         {       // 这里是 ：~&@#&**()_+|=-|}*.,?!*;/特殊字符  
-                            if (nCurrentLineLen + TxtSize - (a + 1) > WordLinePerLine) // 如果剩余的行数还不够放一个汉字的话,需要判断后面的单词是否会超范围了
+                            if (nCurrentLineLen + TxtSize - (a + 1) > WordsPerLine) // 如果剩余的行数还不够放一个汉字的话,需要判断后面的单词是否会超范围了
                             {
                                 for (int tmp = a; tmp < TxtSize; tmp++)
                                 {
@@ -535,7 +535,7 @@ namespace Led_NeiMa_Program
                                     }
                                     nLetterLen++;
                                 }
-                                if (nLetterLen + nCurrentLineLen > WordLinePerLine)
+                                if (nLetterLen + nCurrentLineLen > WordsPerLine)
                                 {
                                     nCurrentLineLen = 0;
                                     if (nCurrentLines == nLinesPerPage)	
@@ -557,7 +557,7 @@ namespace Led_NeiMa_Program
                             nLetterLen = 0;
                             chinese_flag = 0;
                         }
-                        if (nCurrentLineLen == WordLinePerLine)
+                        if (nCurrentLineLen == WordsPerLine)
                         {
                             nCurrentLineLen=0 ;// 新的一行
                             if (nCurrentLines == nLinesPerPage)	
@@ -581,7 +581,7 @@ namespace Led_NeiMa_Program
                 }
                 else if (byContent[a] >= 128)   // 中文
                 {
-                    if (nCurrentLineLen > 0 && nCurrentLineLen >= WordLinePerLine - 1)
+                    if (nCurrentLineLen > 0 && nCurrentLineLen >= WordsPerLine - 1)
                     {
                         chinese_flag = 0;
                         nCurrentLineLen = 0;
