@@ -96,7 +96,7 @@ namespace LedPublice
         public static string AesDecrypt(string str, string key)
         {
             if (String.IsNullOrEmpty(str)) return null;
-            Byte[] toEncryptArray = Convert.FromBase64String(str);
+            Byte[] toDecryptArray = Convert.FromBase64String(str);
 
             System.Security.Cryptography.RijndaelManaged rm = new System.Security.Cryptography.RijndaelManaged
             {
@@ -106,7 +106,7 @@ namespace LedPublice
             };
 
             System.Security.Cryptography.ICryptoTransform cTransform = rm.CreateDecryptor();
-            Byte[] resultArray = cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
+            Byte[] resultArray = cTransform.TransformFinalBlock(toDecryptArray, 0, toDecryptArray.Length);
 
             return System.Text.Encoding.UTF8.GetString(resultArray);
         }
